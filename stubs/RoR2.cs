@@ -262,7 +262,6 @@ namespace RoR2
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
-        public EquipmentSlot equipmentSlot => GetComponent<EquipmentSlot>();
         public Inventory inventory => master ? master.inventory : null;
     }
 
