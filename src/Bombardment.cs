@@ -19,15 +19,15 @@ namespace UESOrbitalBombardment
             // Clones the native airstrike projectile so the blast settings below change only this
             // copy, never the native airstrike.
             Projectile = PrefabAPI.InstantiateClone(Plugin.Load<GameObject>("RoR2/Base/Captain/CaptainAirstrikeProjectile1.prefab"), "UESOrbitalStrikeProjectile", true);
-            ProjectileImpactExplosion i = Projectile.GetComponent<ProjectileImpactExplosion>();
-            i.blastRadius = Rules.StrikeRadius;
-            i.blastDamageCoefficient = 1f;
-            i.blastProcCoefficient = 1f;
-            i.falloffModel = BlastAttack.FalloffModel.None;
+            ProjectileImpactExplosion explosion = Projectile.GetComponent<ProjectileImpactExplosion>();
+            explosion.blastRadius = Rules.StrikeRadius;
+            explosion.blastDamageCoefficient = 1f;
+            explosion.blastProcCoefficient = 1f;
+            explosion.falloffModel = BlastAttack.FalloffModel.None;
             // NeverHit here is only a default; FilterAllies switches each blast of this projectile
             // to AlwaysHit with a team filter, so the owner's own team is spared by the filter
             // instead.
-            i.blastAttackerFiltering = AttackerFiltering.NeverHit;
+            explosion.blastAttackerFiltering = AttackerFiltering.NeverHit;
             Projectile.GetComponent<ProjectileController>().procCoefficient = 1f;
             // A failed registration leaves the prefab without a catalog index, which FilterAllies
             // and the catalog check on load rely on, so loading stops here.
