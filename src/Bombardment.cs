@@ -1,11 +1,9 @@
 using System;
-using System.Reflection.Emit;
 using HarmonyLib;
 using R2API;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
 namespace UESOrbitalBombardment
 {
