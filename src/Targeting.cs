@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using HarmonyLib;
@@ -47,12 +48,12 @@ namespace UESOrbitalBombardment
         // Leave the middle justPressed check untouched and redirect the first and last to release-on-aim for ours
         // and native otherwise.
         [HarmonyPatch(typeof(EquipmentSlot), nameof(EquipmentSlot.MyFixedUpdate)), HarmonyTranspiler]
-        static System.Collections.Generic.IEnumerable<CodeInstruction> ReleaseInsteadOfPress(System.Collections.Generic.IEnumerable<CodeInstruction> instructions)
+        static IEnumerable<CodeInstruction> ReleaseInsteadOfPress(IEnumerable<CodeInstruction> instructions)
         {
-            var code = new System.Collections.Generic.List<CodeInstruction>(instructions);
+            var code = new List<CodeInstruction>(instructions);
             var getter = AccessTools.PropertyGetter(typeof(InputBankTest.ButtonState), nameof(InputBankTest.ButtonState.justPressed));
             var release = AccessTools.Method(typeof(Targeting), nameof(ActivationPressed));
-            var checks = new System.Collections.Generic.List<int>();
+            var checks = new List<int>();
             for (int i = 0; i < code.Count; i++) if (code[i].Calls(getter)) checks.Add(i);
             // Stops the patch when the native method no longer has exactly three justPressed
             // reads, because the rewrite below depends on their order.
