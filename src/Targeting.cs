@@ -113,7 +113,7 @@ namespace UESOrbitalBombardment
         {
             GameObject go = new GameObject(name); go.transform.SetParent(transform, false); LineRenderer render = go.AddComponent<LineRenderer>();
             render.sharedMaterial = Visuals.LineMaterial; render.useWorldSpace = true; render.loop = loop; render.positionCount = count; render.startWidth = render.endWidth = width;
-            Color color = new Color(.35f, .9f, 1f, .95f); render.startColor = render.endColor = color;
+            render.startColor = render.endColor = new Color(.35f, .9f, 1f, .95f);
             render.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; render.receiveShadows = false;
             return render;
         }
